@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TortaliaSoftware.NetDataAccessLayer;
+using KellermanSoftware.NetDataAccessLayer;
 
 namespace Tortalia.EasyDatabaseCreatorLogic.Models
 {    

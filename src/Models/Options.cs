@@ -1,5 +1,5 @@
-using TortaliaSoftware.NetDataAccessLayer;
-using TortaliaSoftware.NetDataAccessLayer.Attributes;
+using KellermanSoftware.NetDataAccessLayer;
+using KellermanSoftware.NetDataAccessLayer.Attributes;
 using System.Data;
 using System;
 using Tortalia.EasyDatabaseCreatorLogic.Views;
@@ -31,8 +31,8 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Models
             PrimaryKeyDatabaseType = DbType.Int32;
             // Restrict is the default for both update and delete, so changes to a referenced row
             // are refused rather than cascaded.
-            DefaultUpdateForeignKeyAction = TortaliaSoftware.NetDataAccessLayer.ForeignKeyAction.Restrict;
-            DefaultDeleteForeignKeyAction = TortaliaSoftware.NetDataAccessLayer.ForeignKeyAction.Restrict;
+            DefaultUpdateForeignKeyAction = KellermanSoftware.NetDataAccessLayer.ForeignKeyAction.Restrict;
+            DefaultDeleteForeignKeyAction = KellermanSoftware.NetDataAccessLayer.ForeignKeyAction.Restrict;
 
         }
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Tortalia.EasyDatabaseCreatorLogic.Models;
-using TortaliaSoftware.NetDataAccessLayer;
+using KellermanSoftware.NetDataAccessLayer;
 
 
 namespace Tortalia.EasyDatabaseCreatorLogic.Views

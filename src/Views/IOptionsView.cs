@@ -1,5 +1,5 @@
-using TortaliaSoftware.NetDataAccessLayer;
-using TortaliaSoftware.NetDataAccessLayer.Attributes;
+using KellermanSoftware.NetDataAccessLayer;
+using KellermanSoftware.NetDataAccessLayer.Attributes;
 using System;
 using System.Data;
 
