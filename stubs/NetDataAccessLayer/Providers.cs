@@ -30,6 +30,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
             types[DbType.DateTime2] = "DATETIME2";
             types[DbType.DateTimeOffset] = "DATETIMEOFFSET";
             types[DbType.Double] = "FLOAT";
+            types[DbType.Int32] = "INT";
             types[DbType.Guid] = "UNIQUEIDENTIFIER";
             types[DbType.Xml] = "XML";
         }
