@@ -45,8 +45,6 @@ namespace Tortalia.EasyDatabaseCreatorLogic
 
         /// <summary>
         /// Adds a column as a suggested keyword unless one with the same name already exists.
-        /// Requires GetKeywordList or LoadKeywords to have run first, since _keywordList is not
-        /// loaded here.
         /// </summary>
         public void SaveFieldAsKeyword(KellermanSoftware.NetDataAccessLayer.Field field)
         {
@@ -58,7 +56,7 @@ namespace Tortalia.EasyDatabaseCreatorLogic
             //Don't add duplicates
             string colName = field.ColumnName.ToLower();
             // Case-insensitive match, so "Email" is treated as a duplicate of "EMAIL".
-            var matches = _keywordList.Any(o => o.Keyword.ToLower() == colName);
+            var matches = GetKeywordList().Any(o => o.Keyword.ToLower() == colName);
             if (matches)
             {
                 return;

@@ -1,8 +1,5 @@
-using System;
 using System.Data;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using KellermanSoftware.NetDataAccessLayer;
 using Tortalia.EasyDatabaseCreatorLogic;
 using Xunit;
@@ -31,10 +28,7 @@ namespace EasyDatabaseCreatorLogic.Tests
             Assert.Equal(new int?[] { 100, 100, null }, table.Fields.Skip(1).Select(f => f.Length));
 
             presenter.SaveFieldAsKeyword(new Field(table, "Sku", DbType.AnsiString, 30));
-            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "KellermanSoftware", "EasyDatabaseCreator", "Keywords.csv");
-            for (int i = 0; i < 50 && !File.ReadAllText(file).Contains("Sku,"); i++)
-                Thread.Sleep(100);
-            Assert.Contains("Sku,AnsiString,30", File.ReadAllText(file));
+            Assert.Contains("Sku,AnsiString,30", TestView.WaitForKeyword("Sku,"));
             Assert.Contains("Sku", new Tortalia.EasyDatabaseCreatorLogic.Presenters.DatabaseCreatorPresenter(new TestView()).GetKeywordStrings());
         }
 

@@ -76,6 +76,17 @@ namespace EasyDatabaseCreatorLogic.Tests
             return presenter;
         }
 
+        /// <summary>
+        /// Keywords.csv once the background write has put the word in it.
+        /// </summary>
+        public static string WaitForKeyword(string word)
+        {
+            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "KellermanSoftware", "EasyDatabaseCreator", "Keywords.csv");
+            for (int i = 0; i < 50 && !File.ReadAllText(file).Contains(word); i++)
+                System.Threading.Thread.Sleep(100);
+            return File.ReadAllText(file);
+        }
+
         public static string TempFolder()
         {
             string folder = Path.Combine(Path.GetTempPath(), "edc-" + Guid.NewGuid().ToString("N"));

@@ -213,9 +213,9 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Presenters
             if (View.SelectedTable == null)
                 return;
 
-            // Only the lower bound is checked here. A move of the last row is ignored by
-            // MoveRowDown, but it still marks the project dirty.
-            if (index < 0 || index > View.SelectedTable.Fields.Count - 1)
+            // The last row cannot move down. The bounds are checked here so that out-of-range calls
+            // do not mark the project dirty.
+            if (index < 0 || index >= View.SelectedTable.Fields.Count - 1)
                 return;
 
             MoveRowDown(View.SelectedTable.Fields, index);
@@ -264,7 +264,7 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Presenters
             if (field.IsPrimaryKey)
                 View.SelectedTable.ResetPrimaryKey();
 
-            RemoveFromIndexes(field.ColumnName);
+            RemoveFromIndexes(View.SelectedTable, field.ColumnName);
             View.SelectedTable.Fields.Remove(field);
             View.IsDirty = true;
             View.UpdateState();
@@ -273,17 +273,18 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Presenters
         /// <summary>
         /// Remove fields from indexes
         /// </summary>
+        /// <param name="table"></param>
         /// <param name="columnName"></param>
-        private void RemoveFromIndexes(string columnName)
+        private void RemoveFromIndexes(Table table, string columnName)
         {
             // The loop runs backwards so RemoveAt does not skip entries. Any index containing the
-            // column is dropped whole, including multi-column ones. Only the selected table's
+            // column is dropped whole, including multi-column ones. Only the given table's
             // indexes are searched.
-            for (int i = View.SelectedTable.Indexes.Count - 1; i >= 0; i--)
+            for (int i = table.Indexes.Count - 1; i >= 0; i--)
             {
-                if (View.SelectedTable.Indexes[i].IndexColumns.Any(o => o.ColumnName == columnName))
+                if (table.Indexes[i].IndexColumns.Any(o => o.ColumnName == columnName))
                 {
-                    View.SelectedTable.Indexes.RemoveAt(i);
+                    table.Indexes.RemoveAt(i);
                 }
             }
         }
@@ -600,10 +601,9 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Presenters
         /// <returns></returns>
         public Table AddChildOneToManyTable(string parentTableName, string childTableName)
         {
-            // Plural is used here as the marker for a table that can take children. When it is
-            // null and foreign keys are created automatically, adding a child is refused, because
-            // AddForeignKey needs the parent's key.
-            if (Options.AutomaticallyCreateForeignKey && View.Tables.Any(o => o.TableName == parentTableName) && View.Tables.First(o => o.TableName == parentTableName).Plural == null)
+            // When the parent has no primary key and foreign keys are created automatically, adding
+            // a child is refused, because AddForeignKey needs the parent's key.
+            if (Options.AutomaticallyCreateForeignKey && View.Tables.Any(o => o.TableName == parentTableName) && View.Tables.First(o => o.TableName == parentTableName).PrimaryKey == null)
             {
                 View.MessageBoxWarning("Cannot add child table without a primary key on the current table.",
                     "Cannot add child table");
@@ -954,6 +954,7 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Presenters
                     break;
                 case "Oracle":
                 case "OracleProvider":
+                case "OracleManagedDataAccessProvider":
                     View.Provider = new OracleManagedDataAccessProvider();
                     break;
                 case "PostgreSQL":
@@ -1461,9 +1462,8 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Presenters
                 {
                     if (table.Fields[i].ForeignKeyTable != null && table.Fields[i].ForeignKeyTable.TableName == tableName)
                     {
-                        // RemoveFromIndexes works on the selected table, not on the table being
-                        // scanned, so index clean-up here applies only to the selected table.
-                        RemoveFromIndexes(table.Fields[i].ColumnName);
+                        // The indexes on the removed column go with it.
+                        RemoveFromIndexes(table, table.Fields[i].ColumnName);
                         table.Fields.RemoveAt(i);
                     }
                 }
@@ -1711,7 +1711,7 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Presenters
             if (string.IsNullOrEmpty(columnName))
                 return;
 
-            RemoveFromIndexes(columnName);
+            RemoveFromIndexes(View.SelectedTable, columnName);
             View.IsDirty = true;
             View.UpdateState();
         }

@@ -101,7 +101,7 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Presenters
         public string GetFilePath()
         {
             // Same folder that KeywordLogic uses.
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "KellermanSoftware\\EasyDatabaseCreator\\Options.json");
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "KellermanSoftware", "EasyDatabaseCreator", "Options.json");
         }
     }
 }
