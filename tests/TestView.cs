@@ -36,11 +36,19 @@ namespace EasyDatabaseCreatorLogic.Tests
         public Queue<UserChoice> Choices { get; } = new Queue<UserChoice>();
         public List<string> Messages { get; } = new List<string>();
         public List<PickListParameters> PickLists { get; } = new List<PickListParameters>();
-        public bool ConnectionDialogResult { get; set; } = true;
+
+        /// <summary>
+        /// What the connection dialog enters; null cancels it.
+        /// </summary>
+        public string ConnectionString { get; set; }
 
         public void UpdateState() { }
         public string ShowSaveProjectFileDialog() => Answers.Dequeue();
-        public bool ShowConnectionDialog(bool createDatabaseMode) => ConnectionDialogResult;
+        public bool ShowConnectionDialog(bool createDatabaseMode)
+        {
+            Provider.ConnectionString = ConnectionString;
+            return ConnectionString != null;
+        }
 
         public string ShowPickList(PickListParameters parms)
         {

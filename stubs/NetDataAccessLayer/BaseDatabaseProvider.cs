@@ -128,6 +128,29 @@ namespace KellermanSoftware.NetDataAccessLayer
             return type;
         }
 
+        /// <summary>
+        /// The DbType that the SQL type read from the database stands for, or null.
+        /// </summary>
+        internal DbType? GetDbTypeForDatabaseType(string databaseType, out bool isLongText)
+        {
+            string type = BaseName(databaseType);
+            isLongText = type == BaseName(LongTextType);
+            if (isLongText)
+                return DbType.String;
+
+            // Where several DbTypes share a SQL type, the common one comes back.
+            var preferred = new[] { DbType.String, DbType.StringFixedLength, DbType.Int32, DbType.Int64, DbType.Int16, DbType.Boolean, DbType.DateTime, DbType.Decimal };
+            return preferred.Concat(Types.Keys).Where(t => Types.ContainsKey(t) && BaseName(Types[t]) == type).Select(t => (DbType?)t).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The type in lower case without its length or precision: "VARCHAR(100)" gives "varchar".
+        /// </summary>
+        private static string BaseName(string type)
+        {
+            return string.Join(" ", System.Text.RegularExpressions.Regex.Replace(type, @"\(.*?\)", " ").ToLowerInvariant().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+        }
+
         #endregion
 
         #region Connection
@@ -135,10 +158,33 @@ namespace KellermanSoftware.NetDataAccessLayer
         /// <summary>
         /// The driver's connection for the connection string.
         /// </summary>
-        protected virtual DbConnection CreateConnection(string connectionString)
+        protected internal virtual DbConnection CreateConnection(string connectionString)
         {
             throw new NotSupportedException($"No {FriendlyProviderName} driver or server is available here");
         }
+
+        /// <summary>
+        /// Creates the database that the connection string names, where it does not exist yet.
+        /// </summary>
+        protected internal virtual void CreateDatabaseIfMissing()
+        {
+        }
+
+        /// <summary>
+        /// Schema queries. Columns: table, column, SQL type, length, allows null, position in the
+        /// primary key (0 when not in it), numbered by the database, unique on its own.
+        /// </summary>
+        protected internal virtual string ColumnsSql => null;
+
+        /// <summary>
+        /// Foreign keys: table, column, referenced table, delete rule, update rule.
+        /// </summary>
+        protected internal virtual string ForeignKeysSql => null;
+
+        /// <summary>
+        /// Indexes that no constraint made: table, index, column, unique, descending; in column order.
+        /// </summary>
+        protected internal virtual string IndexesSql => null;
 
         public void OpenConnection()
         {
