@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace KellermanSoftware.NetDataAccessLayer
 {
@@ -24,7 +25,7 @@ namespace KellermanSoftware.NetDataAccessLayer
         /// <summary>
         /// The open connection, after OpenConnection.
         /// </summary>
-        public DbConnection Connection { get; private set; }
+        internal DbConnection Connection { get; private set; }
 
         protected virtual string[] ServerKeys => new[] { "Server", "Host", "Data Source", "DataSource" };
 
@@ -148,7 +149,7 @@ namespace KellermanSoftware.NetDataAccessLayer
         /// </summary>
         private static string BaseName(string type)
         {
-            return string.Join(" ", System.Text.RegularExpressions.Regex.Replace(type, @"\(.*?\)", " ").ToLowerInvariant().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+            return string.Join(" ", Regex.Replace(type, @"\(.*?\)", " ").ToLowerInvariant().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
         }
 
         #endregion
