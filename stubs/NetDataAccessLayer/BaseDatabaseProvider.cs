@@ -80,7 +80,7 @@ namespace KellermanSoftware.NetDataAccessLayer
                 || type == DbType.StringFixedLength || type == DbType.AnsiStringFixedLength;
         }
 
-        internal Dictionary<DbType, string> Types
+        private Dictionary<DbType, string> Types
         {
             get
             {

@@ -145,9 +145,9 @@ namespace KellermanSoftware.NetDataAccessLayer
                     KeyType = Flag(row[6]) ? PrimaryKeyType.Identity : PrimaryKeyType.Assign,
                     Unique = Flag(row[7]),
                 };
-                Match length = Regex.Match(sqlType, @"\((\d+)\)");
                 if (!isLongText && field.DatabaseType.HasValue && BaseDatabaseProvider.IsStringType(field.DatabaseType.Value))
                 {
+                    Match length = Regex.Match(sqlType, @"\((\d+)\)");
                     field.Length = row[3] != DBNull.Value ? Convert.ToInt32(row[3]) : length.Success ? int.Parse(length.Groups[1].Value) : (int?)null;
                 }
                 table.Fields.Add(field);
