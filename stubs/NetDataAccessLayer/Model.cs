@@ -32,9 +32,6 @@ namespace KellermanSoftware.NetDataAccessLayer
         [JsonIgnore]
         public string Singular => TableName == null ? null : Pluralization.MakeSingular(TableName);
 
-        [JsonIgnore]
-        public string Plural => TableName == null ? null : Pluralization.MakePlural(TableName);
-
         public void ResetPrimaryKey()
         {
             foreach (Field field in Fields)
