@@ -36,6 +36,17 @@ namespace EasyDatabaseCreatorLogic.Tests
         }
 
         [Fact]
+        public void OptionsWrittenAsXmlReadBackWithTheirChangedValues()
+        {
+            string path = Path.Combine(TestView.TempFolder(), "options.xml");
+            Common.SerializeToXml(new Options { PluralTableNames = false, ColumnNamingConvention = NamingConvention.CamelCase, PrimaryKeyConvention = "Id" }, path);
+            Options loaded = Common.DeserializeFromXml<Options>(path);
+            Assert.False(loaded.PluralTableNames);
+            Assert.Equal(NamingConvention.CamelCase, loaded.ColumnNamingConvention);
+            Assert.Equal("Id", loaded.PrimaryKeyConvention);
+        }
+
+        [Fact]
         public void NewProjectPicksProviderAndAsksToSaveWhenDirty()
         {
             var presenter = TestView.NewProject(out var view, "PostgreSql");
