@@ -20,6 +20,8 @@ namespace Tortalia.EasyDatabaseCreatorLogic
         private List<KeywordItem> _keywordList;
         private string _folder;
         private string _keywordFile;
+        // Guards the list while a background write enumerates it, and keeps the writes apart.
+        private readonly object _writeLock = new object();
 
         public KeywordLogic()
         {
@@ -79,7 +81,10 @@ namespace Tortalia.EasyDatabaseCreatorLogic
 
             // The new item is appended, not inserted by length, so the longest-first order only
             // holds again after the next LoadKeywords.
-            _keywordList.Add(item);
+            lock (_writeLock)
+            {
+                _keywordList.Add(item);
+            }
 
             // Written on a background task so the caller is not blocked; the task is not awaited,
             // so a write failure goes unobserved.
@@ -98,7 +103,10 @@ namespace Tortalia.EasyDatabaseCreatorLogic
 
         private void SaveKeywordList()
         {
-            LibraryFactory.GetCsvWriter().ClassListToCsvFile(_keywordList, _keywordFile);
+            lock (_writeLock)
+            {
+                LibraryFactory.GetCsvWriter().ClassListToCsvFile(_keywordList, _keywordFile);
+            }
         }
 
         public void LoadKeywords()
