@@ -81,8 +81,11 @@ namespace EasyDatabaseCreatorLogic.Tests
             table.Fields.Add(new Field(table, "notes", DbType.String));
             table.Fields.Add(new Field(table, "Address2", DbType.String));
             table.Fields.Add(new Field(table, "Address2", DbType.String));
+            table.Fields.Add(new Field { Table = table });
+            table.Fields.Add(new Field { Table = table, ColumnName = "" });
+            table.Fields.Add(new Field { Table = table, ColumnName = "" });
             presenter.PreventDuplicateColumns(table);
-            Assert.Equal(new[] { "Notes", "notes1", "Address2", "Address3" }, table.Fields.Skip(4).Select(f => f.ColumnName));
+            Assert.Equal(new[] { "Notes", "notes1", "Address2", "Address3", null, "", "" }, table.Fields.Skip(4).Select(f => f.ColumnName));
         }
 
         [Fact]

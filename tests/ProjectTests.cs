@@ -59,6 +59,10 @@ namespace EasyDatabaseCreatorLogic.Tests
             presenter.NewProject();
             Assert.Single(view.Tables);
             Assert.Contains("unsaved changes", view.Messages.Last());
+            view.Choices.Enqueue(UserChoice.Yes);
+            view.Answers.Enqueue(null);
+            presenter.NewProject();
+            Assert.Single(view.Tables);
 
             view.Choices.Enqueue(UserChoice.No);
             view.Answers.Enqueue("");

@@ -389,7 +389,7 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Presenters
         private bool AskToSave()
         {
             // True means the caller may go on, either after saving, when the user declines, or
-            // when nothing changed. Only Cancel returns false.
+            // when nothing changed. Cancel, or a save that wrote nothing, returns false.
             if (!View.IsDirty)
                 return true;
 
@@ -399,7 +399,7 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Presenters
             if (choice == UserChoice.Yes)
             {
                 SaveProject();
-                return true;
+                return !View.IsDirty;
             }
             else if (choice == UserChoice.No)
             {
@@ -730,7 +730,7 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Presenters
         {
             // Duplicates are found case-insensitively, so "Name" and "name" count as a clash.
             // Nameless fields are left out of the grouping.
-            List<string> duplicates = (from x in selectedTable.Fields.Where(o => o.ColumnName != null).Select(o => o.ColumnName.ToLower())
+            List<string> duplicates = (from x in selectedTable.Fields.Where(o => !string.IsNullOrEmpty(o.ColumnName)).Select(o => o.ColumnName.ToLower())
                 group x by x
                     into g
                     let count = g.Count()
@@ -747,7 +747,7 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Presenters
                     // triple clash need a second call.
                     for (int i = selectedTable.Fields.Count - 1; i >= 0; i--)
                     {
-                        if (selectedTable.Fields[i].ColumnName.ToLower() == dupName)
+                        if (selectedTable.Fields[i].ColumnName?.ToLower() == dupName)
                         {
                             // A trailing digit means the name is bumped by IncrementColumName, so
                             // "Col1" becomes "Col2". Any other name gets "1" appended, so "Col"
