@@ -45,6 +45,7 @@ namespace EasyDatabaseCreatorLogic.Tests
             presenter.SortTablesAlphabetically();
             Assert.Equal("Customers", view.Tables[0].TableName);
 
+            orders.Fields.Add(new Field { Table = orders });
             presenter.RenameTable("Orders", "Invoices");
             Assert.Equal("IX_Invoices_CustomerId", orders.Indexes.Single().IndexName);
             Assert.Same(orders, view.SelectedTable);
@@ -100,7 +101,9 @@ namespace EasyDatabaseCreatorLogic.Tests
 
             view.Answers.Enqueue("Code");
             view.Answers.Enqueue("Assign");
+            view.IsDirty = false;
             presenter.AddPrimaryKey();
+            Assert.True(view.IsDirty);
             Assert.Equal(new[] { "Buyer", "Code", "OrderId" }, view.PickLists[1].List);
             Assert.Equal("Code", orders.PrimaryKey.ColumnName);
             Assert.Equal(PrimaryKeyType.Assign, orders.PrimaryKey.KeyType);
@@ -109,7 +112,9 @@ namespace EasyDatabaseCreatorLogic.Tests
             presenter.AddPrimaryKey();
             Assert.Null(orders.PrimaryKey);
             Assert.Equal(2, orders.Fields.Count(f => f.IsCompositeKey));
+            view.IsDirty = false;
             presenter.DeletePrimaryKey();
+            Assert.True(view.IsDirty);
             Assert.DoesNotContain(orders.Fields, f => f.IsCompositeKey || f.IsPrimaryKey);
 
             view.Answers.Enqueue("Buyer");

@@ -156,7 +156,7 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Presenters
 
             foreach (Field field in tableToRename.Fields)
             {
-                field.ColumnName = field.ColumnName.Replace(oldName, newName);
+                field.ColumnName = field.ColumnName?.Replace(oldName, newName);
             }
 
             // The list is reassigned rather than sorted in place so the view sees a new list and
@@ -1504,6 +1504,7 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Presenters
         public void DeletePrimaryKey()
         {
             View.SelectedTable.ResetPrimaryKey();
+            View.IsDirty = true;
             View.UpdateState();
         }
 
@@ -1565,6 +1566,7 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Presenters
                 selectedColumn.IsPrimaryKey = true;
             }
 
+            View.IsDirty = true;
             View.UpdateState();
         }
 
