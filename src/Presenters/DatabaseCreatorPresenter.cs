@@ -1425,11 +1425,11 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Presenters
                 server = string.Format("{0}\\{1}", serverItems[serverItems.Length - 2], serverItems[serverItems.Length - 1]);
             }
 
-            string[] serverTitems = database.Split(new string[] { "\\" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] databaseItems = database.Split(new string[] { "\\" }, StringSplitOptions.RemoveEmptyEntries);
 
-            if (serverTitems.Length >= 2)
+            if (databaseItems.Length >= 2)
             {
-                database = string.Format("{0}\\{1}", serverTitems[serverTitems.Length - 2], serverTitems[serverTitems.Length - 1]);
+                database = string.Format("{0}\\{1}", databaseItems[databaseItems.Length - 2], databaseItems[databaseItems.Length - 1]);
             }
 
             string databaseString;
