@@ -749,12 +749,12 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Presenters
                     {
                         if (selectedTable.Fields[i].ColumnName?.ToLower() == dupName)
                         {
-                            // A trailing digit means the name is bumped by IncrementColumName, so
+                            // A trailing digit means the name is bumped by IncrementColumnName, so
                             // "Col1" becomes "Col2". Any other name gets "1" appended, so "Col"
                             // becomes "Col1".
                             if (Char.IsNumber(selectedTable.Fields[i].ColumnName[selectedTable.Fields[i].ColumnName.Length-1]))
                             {
-                                selectedTable.Fields[i].ColumnName = IncrementColumName(selectedTable.Fields[i].ColumnName);
+                                selectedTable.Fields[i].ColumnName = IncrementColumnName(selectedTable.Fields[i].ColumnName);
                             }
                             else
                             {
@@ -768,7 +768,7 @@ namespace Tortalia.EasyDatabaseCreatorLogic.Presenters
             }
         }
 
-        private string IncrementColumName(string columnName)
+        private string IncrementColumnName(string columnName)
         {
             // For "Address2" the extracted digits are "2" and the result is "Address3". When the
             // digits are not at the end, "1" is appended instead.
