@@ -88,7 +88,7 @@ namespace Tortalia.EasyDatabaseCreatorLogic
 
             // Written on a background task so the caller is not blocked; the task is not awaited,
             // so a write failure goes unobserved.
-            var task = Task.Factory.StartNew(() => SaveKeywordList());
+            Task.Factory.StartNew(() => SaveKeywordList());
         }
 
         /// <summary>

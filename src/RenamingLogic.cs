@@ -228,7 +228,7 @@ namespace Tortalia.EasyDatabaseCreatorLogic
         {
             // TextInfo.ToTitleCase leaves all-uppercase words unchanged, so the input is
             // lowercased first. The result depends on the current culture's casing rules.
-            return value = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(value.ToLower());
+            return CultureInfo.CurrentCulture.TextInfo.ToTitleCase(value.ToLower());
         }
     }
 }
